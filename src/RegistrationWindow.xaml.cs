@@ -32,9 +32,7 @@ public partial class RegistrationWindow : Window
 
         SetFormEnabled(false);
         MessageText.Text = Localization.Get("Registering");
-        // Only the trimmed ID is validated and stored, but the untrimmed box text is what gets
-        // sent to the service.
-        RegistrationResult result = await _authentication.RegisterAsync(UserIdBox.Text, PasswordBox.Password, NameBox.Text, EmailBox.Text);
+        RegistrationResult result = await _authentication.RegisterAsync(UserIdBox.Text.Trim(), PasswordBox.Password, NameBox.Text, EmailBox.Text);
         // Both password boxes are cleared whether registration succeeds or fails, so a retry needs
         // the password typed again.
         PasswordBox.Clear();
