@@ -8,8 +8,9 @@ app.MapPost("/api/register", (Registration registration) =>
     new[] { registration.UserId, registration.Password, registration.Name, registration.Email }.Any(string.IsNullOrWhiteSpace)
         ? Results.BadRequest(new { error = "invalid_fields" })
         : Results.Ok(new { }));
-app.MapPost("/api/login", () => Results.Json(new { error = "invalid_credentials" }, statusCode: StatusCodes.Status401Unauthorized));
-app.MapPost("/api/session", () => Results.Json(new { error = "invalid_credentials" }, statusCode: StatusCodes.Status401Unauthorized));
+Func<IResult> refuse = () => Results.Json(new { error = "invalid_credentials" }, statusCode: StatusCodes.Status401Unauthorized);
+app.MapPost("/api/login", refuse);
+app.MapPost("/api/session", refuse);
 app.MapPost("/api/uninstall", () => Results.Ok(new { }));
 
 app.Run();
