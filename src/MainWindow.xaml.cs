@@ -339,6 +339,7 @@ public partial class MainWindow : Window
         var input = _workingFile;
         var output = NextWorkingPath();
         var undo = Path.Combine(_sessionDirectory, $"undo-{Guid.NewGuid():N}.pdf");
+        var committed = false;
         try
         {
             // The snapshot is taken first, so that if the copy fails nothing has been edited yet
@@ -352,14 +353,20 @@ public partial class MainWindow : Window
             // snapshot for an edit that did not take place.
             _undoFiles.Push(undo);
             _workingFile = output;
+            committed = true;
             _isDirty = true;
             await RefreshDocumentAsync(pageToSelect);
             SetStatus(successMessage);
         }
         catch (Exception ex)
         {
-            TryDelete(output);
-            TryDelete(undo);
+            // Once committed, output is the document and undo is on the stack, so a failed refresh
+            // removes neither.
+            if (!committed)
+            {
+                TryDelete(output);
+                TryDelete(undo);
+            }
             ShowError(L("EditFailed"), ex);
         }
         finally
@@ -421,7 +428,16 @@ public partial class MainWindow : Window
         try
         {
             StatusText.Text = L("Rendering");
-            PreviewImage.Source = await PdfPreviewService.RenderPageAsync(_workingFile, PageList.SelectedIndex, 900u);
+            var (file, page) = (_workingFile, PageList.SelectedIndex);
+            var image = await PdfPreviewService.RenderPageAsync(file, page, 900u);
+            // A click while an edit is busy (which PageList_SelectionChanged skips), or an undo,
+            // can change the page or file during the await; the current one is then rendered.
+            if (file != _workingFile || page != PageList.SelectedIndex)
+            {
+                await RenderSelectedPageAsync();
+                return;
+            }
+            PreviewImage.Source = image;
             // A new render can change the image size, so any earlier selection no longer matches
             // and is cleared.
             ClearSelection();
