@@ -10,6 +10,7 @@ public partial class LoginWindow : Window
 {
     public AuthSession? Session { get; private set; }
     private readonly AuthenticationService _authentication = new();
+    private bool _closed;
 
     public LoginWindow()
     {
@@ -17,7 +18,11 @@ public partial class LoginWindow : Window
         ComputerNameText.Text = Localization.Get("RegisteredPc", System.Environment.MachineName);
         // The service lives as long as the window and is disposed when it closes, whether by
         // success, cancel or the close button.
-        Closed += (_, _) => _authentication.Dispose();
+        Closed += (_, _) =>
+        {
+            _closed = true;
+            _authentication.Dispose();
+        };
         Loaded += (_, _) => UserIdBox.Focus();
     }
 
@@ -51,7 +56,10 @@ public partial class LoginWindow : Window
         if (!LoginButton.IsEnabled) return;
         LoginButton.IsEnabled = false;
         MessageText.Text = Localization.Get("CheckingLicense");
-        var result = await _authentication.LoginAsync(UserIdBox.Text, PasswordBox.Password);
+        var result = await _authentication.LoginAsync(UserIdBox.Text.Trim(), PasswordBox.Password);
+        // Closing the window during the request leaves nothing to update, and a closed dialog
+        // takes no DialogResult.
+        if (_closed) return;
         // The password is cleared whatever the result, so a retry always needs it typed again.
         PasswordBox.Clear();
 

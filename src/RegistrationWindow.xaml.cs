@@ -11,13 +11,18 @@ public partial class RegistrationWindow : Window
 {
     private static readonly Regex UserIdPattern = new("^[A-Za-z0-9_]{4,30}$", RegexOptions.CultureInvariant);
     private readonly AuthenticationService _authentication = new();
+    private bool _closed;
 
     public string RegisteredUserId { get; private set; } = "";
 
     public RegistrationWindow()
     {
         InitializeComponent();
-        Closed += (_, _) => _authentication.Dispose();
+        Closed += (_, _) =>
+        {
+            _closed = true;
+            _authentication.Dispose();
+        };
         Loaded += (_, _) => UserIdBox.Focus();
     }
 
@@ -32,7 +37,9 @@ public partial class RegistrationWindow : Window
 
         SetFormEnabled(false);
         MessageText.Text = Localization.Get("Registering");
-        RegistrationResult result = await _authentication.RegisterAsync(UserIdBox.Text.Trim(), PasswordBox.Password, NameBox.Text, EmailBox.Text);
+        RegistrationResult result = await _authentication.RegisterAsync(UserIdBox.Text.Trim(), PasswordBox.Password, NameBox.Text.Trim(), EmailBox.Text.Trim());
+        // Cancel during the request closes the window, and a closed dialog takes no DialogResult.
+        if (_closed) return;
         // Both password boxes are cleared whether registration succeeds or fails, so a retry needs
         // the password typed again.
         PasswordBox.Clear();
