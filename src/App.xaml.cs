@@ -26,6 +26,10 @@ public partial class App : Application
                 using var cleanup = new AuthenticationService();
                 await cleanup.CleanupForUninstallAsync();
             }
+            catch
+            {
+                // A failed cleanup must not end the uninstall with a crash dialog.
+            }
             finally
             {
                 // Shutdown runs even if cleanup throws, so an uninstall-triggered launch never
