@@ -56,7 +56,7 @@ public partial class LoginWindow : Window
         if (!LoginButton.IsEnabled) return;
         LoginButton.IsEnabled = false;
         MessageText.Text = Localization.Get("CheckingLicense");
-        var result = await _authentication.LoginAsync(UserIdBox.Text.Trim(), PasswordBox.Password);
+        var result = await _authentication.LoginAsync(UserIdBox.Text, PasswordBox.Password);
         // Closing the window during the request leaves nothing to update, and a closed dialog
         // takes no DialogResult.
         if (_closed) return;
